@@ -100,7 +100,7 @@ namespace UnityEngine
     /// </summary>
     public static class Engine
     {
-        public const float FrameSeconds = 1f / 32;
+        const float FrameSeconds = 1f / 32;
         internal static readonly List<MonoBehaviour> starting = new List<MonoBehaviour>();
         internal static readonly List<Routine> routines = new List<Routine>();
 
