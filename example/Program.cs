@@ -28,7 +28,7 @@ void StartMatch(string name)
         ref finish,
         result => Debug.Log("Result: win " + result.win + ", myScore " + result.myScore + ", headshot " + result.headshot
             + ", yourWave " + result.yourWave + ", yourNumberOfWins " + result.yourNumberOfWins),
-        ref fail, null);
+        ref fail, () => Debug.Log("Match left"));
     Engine.Frame();
 }
 

@@ -59,10 +59,11 @@ public class FOnSurvivalSimulation : MonoBehaviour
 			stopAllConnection();
 		}, 60f);
 
-		// A sudden exit reports no result to successFinishCB; it only tears down the simulation.
+		// A sudden exit reports no result to successFinishCB; it tells exitCB and tears down the simulation.
 		failFinishCB = () =>
 		{
 			Debug.Log("Push to server: Player has exit suddenly");
+			exitCB();
 			stopAllConnection();
 		};
 	}

@@ -20,11 +20,12 @@ public class SurvivalTests
         public readonly List<FOnSurvival.SurvivalFinishInformation> results = new List<FOnSurvival.SurvivalFinishInformation>();
         public Action<FOnSurvival.PlayerAddScoreInformation> score;
         public Action finish, fail;
+        public int exits;
 
         public Match()
         {
             FOnSurvivalSimulation.StartGame(start => satellitePower = start.satellitePower, ref score,
-                competitor => waves.Add((Time.time - startedAt, competitor.wave)), ref finish, results.Add, ref fail, null);
+                competitor => waves.Add((Time.time - startedAt, competitor.wave)), ref finish, results.Add, ref fail, () => exits++);
             Engine.Frame();
         }
 
@@ -109,12 +110,13 @@ public class SurvivalTests
     }
 
     [Fact]
-    public void SuddenExitGivesNoResultAndStopsTheWaves()
+    public void SuddenExitTellsExitCBGivesNoResultAndStopsTheWaves()
     {
         var match = new Match();
         match.fail();
         Engine.Advance(100);
 
+        Assert.Equal(1, match.exits);
         Assert.Empty(match.results);
         Assert.Single(match.waves);
     }
