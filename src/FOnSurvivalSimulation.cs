@@ -20,9 +20,6 @@ public class FOnSurvivalSimulation : MonoBehaviour
 		System.Action<FOnSurvival.CompetitorScoreInformation> competitorScoreCB, ref System.Action finishCB,
 		System.Action<FOnSurvival.SurvivalFinishInformation> successFinishCB, ref System.Action failFinishCB, System.Action exitCB)
 	{
-		var comScoreCB = competitorScoreCB;
-		var finishCallback = successFinishCB;
-
 		startCB(new FOnSurvival.SurvivalStartInformation() { satellitePower = 1f });
 
 		int myScore = 0;
@@ -41,7 +38,7 @@ public class FOnSurvivalSimulation : MonoBehaviour
 		{
 			delay(() => {
 				currentWave++;
-				comScoreCB(new FOnSurvival.CompetitorScoreInformation() { wave = currentWave , numberOfWins = playerWin});
+				competitorScoreCB(new FOnSurvival.CompetitorScoreInformation() { wave = currentWave , numberOfWins = playerWin});
 			}, i);
 		}
 
@@ -50,12 +47,12 @@ public class FOnSurvivalSimulation : MonoBehaviour
 		// pending timers, so the timed win cannot also fire.
 		finishCB = () => {
 			Debug.Log("Player dead");
-			finishCallback(new FOnSurvival.SurvivalFinishInformation() { win = false, myScore = myScore, headshot = headshot, yourWave = currentWave, yourNumberOfWins = playerWin });
+			successFinishCB(new FOnSurvival.SurvivalFinishInformation() { win = false, myScore = myScore, headshot = headshot, yourWave = currentWave, yourNumberOfWins = playerWin });
 			stopAllConnection();
 		};
 		// .... when exceed the time limit
 		delay(() => {
-			finishCallback(new FOnSurvival.SurvivalFinishInformation() { win = true, myScore = myScore, headshot = headshot, yourWave = currentWave, yourNumberOfWins = playerWin });
+			successFinishCB(new FOnSurvival.SurvivalFinishInformation() { win = true, myScore = myScore, headshot = headshot, yourWave = currentWave, yourNumberOfWins = playerWin });
 			stopAllConnection();
 		}, 60f);
 
