@@ -74,18 +74,18 @@ public class FOnSurvivalSimulation : MonoBehaviour
 		Destroy(gameObject);
 	}
 
-	void delay(System.Action a, float b)
+	void delay(System.Action action, float seconds)
 	{
-		StartCoroutine(delayCoroutine(a, b));
+		StartCoroutine(delayCoroutine(action, seconds));
 	}
 
 	/// <summary>
 	/// Waits scaled game time, so pausing via Time.timeScale also pauses the simulated match.
 	/// </summary>
-	IEnumerator delayCoroutine(System.Action a, float b)
+	IEnumerator delayCoroutine(System.Action action, float seconds)
 	{
-		yield return new WaitForSeconds(b);
-		a();
+		yield return new WaitForSeconds(seconds);
+		action();
 	}
 
 	public static void StartGame(System.Action<FOnSurvival.SurvivalStartInformation> startCB, ref System.Action<FOnSurvival.PlayerAddScoreInformation> scoreCB,
