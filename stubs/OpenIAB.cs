@@ -59,7 +59,6 @@ namespace OnePF
     public static class OpenIAB
     {
         internal static readonly Dictionary<string, string> skus = new Dictionary<string, string>();
-        internal static Options options;
         internal static readonly List<Purchase> sold = new List<Purchase>();
         /// <summary>Whether the user pays; only a test's own call sets it.</summary>
         internal static bool paid;
@@ -71,7 +70,6 @@ namespace OnePF
 
         public static void init(Options options)
         {
-            OpenIAB.options = options;
             foreach (var store in options.availableStoreNames)
                 if (options.storeKeys.ContainsKey(store))
                 {

@@ -40,12 +40,11 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        public string name;
         internal readonly List<MonoBehaviour> components = new List<MonoBehaviour>();
 
+        /// <summary>The name is only for a reader of the scene; nothing here looks it up.</summary>
         public GameObject(string name)
         {
-            this.name = name;
         }
 
         public T AddComponent<T>() where T : MonoBehaviour, new()
